@@ -189,11 +189,11 @@ public class SocketMessage
     }
 
     /// <summary>
-    /// Rewrites the entry whose id matches actionId and normalises empty params to "0". When isSend
+    /// Rewrites the entry whose id matches actionId and normalises empty params to "0". When tihuan
     /// is set it pushes the whole table as action 1000. Example: action 50 with param 3 and string
     /// "x" turns "50-0-" into "50-3-x".
     /// </summary>
-    public static void loopsendMasterAction(int actionId, int actionParam, string actionString, bool isSend = true)
+    public static void loopsendMasterAction(int actionId, int actionParam, string actionString, bool tihuan = true)
     {
         string s = "";
         string[] commandsplit = command.Split('|');
@@ -226,7 +226,7 @@ public class SocketMessage
         command = s;
         // Non-short-circuit '&', so both sides are always evaluated. The result is the same
         // because both operands are bool.
-        if (unitySocket != null & isSend)
+        if (unitySocket != null & tihuan)
         {
             unitySocket.doMasterAction(1000, 0, command);
 

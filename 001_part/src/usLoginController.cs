@@ -385,7 +385,7 @@ public class usLoginController : MonoBehaviour {
     }
     bool Pings()
     {
-        var ping = new Ping("203.0.113.10");
+        var ping = new Ping(PlayerPrefs.GetString("pingip", "203.0.113.10"));
         double timeDiff = 0;
         DateTime tsNow = DateTime.Now;
         while (!ping.isDone)

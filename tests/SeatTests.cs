@@ -1,0 +1,42 @@
+using System.Linq;
+using Xunit;
+
+// J16 seat numbers.
+public class SeatTests
+{
+    static void Seats(params string[] occupants)
+    {
+        OnLineState.olsi.Clear();
+        for (int i = 0; i < occupants.Length; i++)
+            OnLineState.olsi.Add(new OnLineStateInfo { equipmentID = (i + 1).ToString(), equipmentNum = occupants[i] });
+        SocketMessage.command = "45--";
+    }
+
+    [Fact]
+    public void NewCodeGetsTheFirstEmptySeatAndKeepsIt()
+    {
+        Seats("a", "", "");
+        Assert.Equal("2", usCodeSaver.getId("new-1", "未分配"));
+        Assert.Equal("45-2-new-1|", SocketMessage.command);
+        Assert.Equal("2", usCodeSaver.getId("new-1", ""));
+    }
+
+    [Fact]
+    public void RequestedSeatMovesItsOccupantToAnEmptySeat()
+    {
+        Seats("", "b", "");
+        Assert.Equal("2", usCodeSaver.getId("asks-2", "2"));
+        Assert.Equal("b", OnLineState.olsi[0].equipmentNum);
+        Assert.True(OnLineState.olsi[0].onLineState);
+        Assert.Equal("1", usCodeSaver.getId("b", ""));
+    }
+
+    [Fact]
+    public void NoEmptySeatGivesZeroAndRecordsNothing()
+    {
+        Seats("a", "b");
+        Assert.Equal("0", usCodeSaver.getId("late", "未分配"));
+        Seats("", "");
+        Assert.Equal("1", usCodeSaver.getId("late", "9"));
+    }
+}
