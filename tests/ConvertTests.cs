@@ -67,8 +67,10 @@ public class ConvertTests
     [Fact]
     public void CommandTableRewritesOneEntryAndFillsEmptyParams()
     {
+        var table = SocketMessage.command;
         SocketMessage.command = "0--|11--|50-0-|56-0-";
         SocketMessage.loopsendMasterAction(50, 3, "x", tihuan: false);
         Assert.Equal("0-0-|11-0-|50-3-x|56-0-|", SocketMessage.command);
+        SocketMessage.command = table;
     }
 }

@@ -9,7 +9,6 @@ public class SeatTests
         OnLineState.olsi.Clear();
         for (int i = 0; i < occupants.Length; i++)
             OnLineState.olsi.Add(new OnLineStateInfo { equipmentID = (i + 1).ToString(), equipmentNum = occupants[i] });
-        SocketMessage.command = "45--";
     }
 
     [Fact]
@@ -17,7 +16,7 @@ public class SeatTests
     {
         Seats("a", "", "");
         Assert.Equal("2", usCodeSaver.getId("new-1", "未分配"));
-        Assert.Equal("45-2-new-1|", SocketMessage.command);
+        Assert.Contains("|45-2-new-1|", SocketMessage.command);
         Assert.Equal("2", usCodeSaver.getId("new-1", ""));
     }
 

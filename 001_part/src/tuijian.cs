@@ -289,7 +289,7 @@ public class tuijian : MonoBehaviour
 				{
 					foreach (Tag tag in datum.tags)
 					{
-						if (tags != null && tags.Contains(tag))
+						if (tags != null && tags.Exists(t => t.title == tag.title))
 						{
 							list.Add(datum);
 							break;

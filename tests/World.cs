@@ -1,0 +1,57 @@
+using System;
+using System.IO;
+using UnityEngine;
+using UnityEngine.UI;
+
+/// <summary>
+/// One start of the program for the whole run: the player's scene, with HOME (PlayerPrefs, persistent data)
+/// in a folder of its own and the ping pointed at this machine.
+/// </summary>
+public static class World
+{
+    public static readonly GameObject Canvas;
+
+    static World()
+    {
+        var home = Path.Combine(Path.GetTempPath(), "vrc-tests-" + Guid.NewGuid().ToString("N"));
+        Environment.SetEnvironmentVariable("HOME", home);
+        PlayerPrefs.SetString("pingip", "127.0.0.1");
+        Canvas = SceneBuilder.Build();
+        Canvas.SetActive(true);
+        Host.Frame();
+    }
+
+    public static T Get<T>(string path) => Canvas.transform.Find(path).GetComponent<T>();
+    public static GameObject Object(string path) => Canvas.transform.Find(path).gameObject;
+
+    public static void Until(Func<bool> condition, double seconds = 10)
+    {
+        if (!Host.RunUntil(condition, seconds)) throw new TimeoutException("condition not met in " + seconds + " s");
+    }
+
+    public static void Frames(int n)
+    {
+        for (int i = 0; i < n; i++) Host.Frame();
+    }
+
+    /// <summary>Signs in through the login screen as the user does; the licence answer comes back.</summary>
+    public static void SignIn(string user, string password)
+    {
+        usLoginController.authorize = -1;
+        Get<InputField>("loginUI/username").text = user;
+        Get<InputField>("loginUI/password").text = password;
+        Get<Button>("loginUI/login").onClick.Invoke();
+        Until(() => usLoginController.authorize != -1 && usLoginController.authorize != 0
+            || Get<Text>("loginUI/info").text != "正在登录中...");
+        Frames(1);
+    }
+
+    /// <summary>Behind the licence check: signs in (refused), then opens the main screen as the tests do.</summary>
+    public static void MainScreen()
+    {
+        if (Object("mainUI").activeSelf) return;
+        SignIn("teacher", "123456");
+        Object("mainUI").SetActive(true);
+        Frames(2);
+    }
+}
