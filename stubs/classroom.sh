@@ -3,7 +3,8 @@
 # (multicast routed over it, the machine's host name mapped to the console's address), starts the stand-in
 # servers on 127.0.0.1 inside the console namespace, and, with HEADSETS=N, N stand-in headsets in the
 # headsets namespace. Then it runs the given command inside the console namespace, with http_proxy
-# pointed at the servers, MONO_IOMAP=all and stubs/ on PATH, and removes all it made on exit.
+# pointed at the servers, MONO_IOMAP=all and stubs/ on PATH (VRC_HEADSETS_NS names the headsets namespace, where
+# tests start their own stand-in headsets), and removes all it made on exit.
 #   usage: bash stubs/classroom.sh COMMAND [ARGS...]     (as root; build first: the namespaces reach no registry)
 set -euo pipefail
 here=$(cd "$(dirname "$0")" && pwd)
@@ -50,4 +51,5 @@ if [ -f "$headset" ] && [ "${HEADSETS:-0}" -gt 0 ]; then
   ip netns exec "$hs" dotnet "$headset" "$HEADSETS" &
 fi
 
-ip netns exec "$ns" env http_proxy="http://127.0.0.1:$proxy_port" MONO_IOMAP=all PATH="$here:$PATH" PINGIP=127.0.0.1 "$@"
+ip netns exec "$ns" env http_proxy="http://127.0.0.1:$proxy_port" MONO_IOMAP=all PATH="$here:$PATH" PINGIP=127.0.0.1 \
+  VRC_HEADSETS_NS="$hs" "$@"

@@ -108,9 +108,20 @@ namespace UnityEngine
         {
             var c = new T();
             c.gameObject = this;
+            CreateEvents(c);
             components.Add(c);
             if (activeInHierarchy) Host.Wake(c);
             return c;
+        }
+
+        // As Unity's serializer does, a serialized event field is never null.
+        static void CreateEvents(Component c)
+        {
+            for (var t = c.GetType(); t != typeof(Component); t = t.BaseType)
+                foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
+                    if (typeof(Events.UnityEventBase).IsAssignableFrom(f.FieldType) && f.GetValue(c) == null
+                        && (f.IsPublic || f.IsDefined(typeof(SerializeField), false)))
+                        f.SetValue(c, Activator.CreateInstance(f.FieldType));
         }
 
         public T GetComponent<T>() => components.OfType<T>().FirstOrDefault();
