@@ -15,12 +15,8 @@ public class CourseTests
 
     static void Catalogue()
     {
-        World.MainScreen();
-        World.SignIn("teacher", "123456");
-        PlayerPrefs.DeleteKey("kejianlist");
-        usLoginController.instance.getsubject();
-        World.Until(() => PlayerPrefs.HasKey("kejianlist") && Titles().Length == 3);
-        World.Until(() => new[] { "acid", "cell", "circuit", "light" }.All(n => File.Exists(Application.persistentDataPath + "/resource/" + n + ".png")));
+        World.Catalogue();
+        World.Until(() => Titles().Length == 3);
     }
 
     [Fact]

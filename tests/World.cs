@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -53,5 +54,16 @@ public static class World
         SignIn("teacher", "123456");
         Object("mainUI").SetActive(true);
         Frames(2);
+    }
+
+    /// <summary>On the main screen, fetches the course catalogue with its pictures.</summary>
+    public static void Catalogue()
+    {
+        MainScreen();
+        SignIn("teacher", "123456");
+        PlayerPrefs.DeleteKey("kejianlist");
+        usLoginController.instance.getsubject();
+        Until(() => PlayerPrefs.HasKey("kejianlist"));
+        Until(() => new[] { "acid", "cell", "circuit", "light" }.All(n => File.Exists(Application.persistentDataPath + "/resource/" + n + ".png")));
     }
 }
