@@ -42,6 +42,7 @@ public class CommandTests
             World.Frames(1);
             Assert.Equal("PA0006", Uc.currentPN);
             ols.closeCheck(false);
+            usController.holdapp = "com.picovrtob.vrlauncher";
             Uc.setCom("Alogin");
             Uc.openAler();
             Assert.Equal("点击确定后，学员在设备端需重新进行登录，确定要进行登录管控吗?", Uc.comalerinfo.text);

@@ -1,9 +1,19 @@
+using System;
+using System.Collections.Generic;
 using System.Linq;
 using Xunit;
 
 // J16 seat numbers.
-public class SeatTests
+public class SeatTests : IDisposable
 {
+    readonly List<OnLineStateInfo> slots = OnLineState.olsi.ToList();
+
+    public void Dispose()
+    {
+        OnLineState.olsi.Clear();
+        OnLineState.olsi.AddRange(slots);
+    }
+
     static void Seats(params string[] occupants)
     {
         OnLineState.olsi.Clear();

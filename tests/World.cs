@@ -53,7 +53,7 @@ public static class World
         if (Object("mainUI").activeSelf) return;
         SignIn("teacher", "123456");
         Object("mainUI").SetActive(true);
-        Frames(2);
+        Until(() => Host.Log.Any(l => l.StartsWith("设置ip接收为")));
     }
 
     /// <summary>On the main screen, fetches the course catalogue with its pictures.</summary>

@@ -12,7 +12,15 @@ namespace wishTool.Parse.XML
         /// <returns></returns>
         public static bool checkXMLFormat(string xmlContent)
         {
-            return false;
+            try
+            {
+                new System.Xml.XmlDocument().LoadXml(xmlContent);
+                return true;
+            }
+            catch (System.Xml.XmlException)
+            {
+                return false;
+            }
         }
     }
 }

@@ -1,4 +1,0 @@
-using Xunit;
-
-// The code keeps its state in statics, so the tests run one at a time.
-[assembly: CollectionBehavior(DisableTestParallelization = true)]
