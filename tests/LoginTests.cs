@@ -48,6 +48,13 @@ public class LoginTests
         Assert.Equal(2, usLoginController.authorize);
         World.Frames(1);
         Assert.Equal("此设备未授权", Alert);
+
+        PlayerPrefs.SetString("olddate", System.DateTime.Now.AddDays(-30).ToString());
+        PlayerPrefs.SetString("enddate", System.DateTime.Now.AddDays(-1).ToString());
+        usLoginController.authorize = -1;
+        usLoginController.instance.StartCoroutine(usLoginController.instance.reg());
+        Assert.Equal(2, usLoginController.authorize);
+        Assert.False(PlayerPrefs.HasKey("enddate") || PlayerPrefs.HasKey("olddate"));
     }
 
     [Fact]

@@ -26,6 +26,9 @@ public class UpdateTests
         Assert.Equal("100%", up.per.text);
         Assert.Contains(Host.Log, l => l.Contains("setDataAndType") && l.Contains("application/vnd.android.package-archive"));
         up.colse();
+        up.per.text = "closed";
+        World.Frames(1);
+        Assert.Equal("closed", up.per.text);
     }
 
     [Fact]
