@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// 分页视图: 每个分类一页, 打开某个分类的开关时滚动到那一页
+/// One page per category: turning a category toggle on scrolls the view to that page.
 /// </summary>
 public class PageView : MonoBehaviour
 {

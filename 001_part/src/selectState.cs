@@ -1,7 +1,7 @@
 using UnityEngine;
 
 /// <summary>
-/// 控制面板按钮上的命令名; usController.OnGUI 用它判断哪个按钮对应当前选中的命令
+/// The command a control-panel button stands for; usController.OnGUI compares it with the chosen one.
 /// </summary>
 public class selectState : MonoBehaviour
 {

@@ -65,7 +65,11 @@ namespace UnityEngine
             var go = obj as GameObject ?? (obj as Component)?.gameObject;
             if (go == null) return;
             if (go.activeInHierarchy) go.Deactivate();
-            foreach (var g in go.Tree()) g.destroyed = true;
+            foreach (var g in go.Tree())
+            {
+                g.destroyed = true;
+                foreach (var c in g.components) c.destroyed = true;
+            }
             go.transform.SetParent(null, false);
             Scene.roots.Remove(go);
         }
