@@ -22,7 +22,7 @@ namespace UnityEngine
     }
 
     /// <summary>Loads file:// and http:// addresses in the background.</summary>
-    public class WWW : IDisposable
+    public class WWW
     {
         volatile bool done;
         byte[] bytes;
@@ -50,7 +50,6 @@ namespace UnityEngine
                 return t;
             }
         }
-        public void Dispose() { }
     }
 }
 
