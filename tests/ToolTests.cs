@@ -57,16 +57,15 @@ public class ToolTests
     public void VersionFileIsSavedAndLoadedOnTheDevicesStorage()
     {
         Directory.CreateDirectory("/storage/emulated/0");
-        File.Delete("/storage/emulated/0/json1.json");
+        File.WriteAllText("/storage/emulated/0/json1.json", "com.lab.circuit,1.0.2\ncom.lab.acid,2.1\n");
         vermanger.jsonList.Clear();
         vermanger.load();
-        Assert.Equal("", File.ReadAllText("/storage/emulated/0/json1.json"));
-        vermanger.jsonList["com.lab.light"] = "1.2";
-        vermanger.jsonList["com.lab.acid"] = "2.0";
+        Assert.Equal("1.0.2", vermanger.jsonList["com.lab.circuit"]);
+        vermanger.jsonList["com.lab.acid"] = "2.2";
         vermanger.save();
         vermanger.jsonList.Clear();
         vermanger.load();
-        Assert.Equal("1.2", vermanger.jsonList["com.lab.light"]);
+        Assert.Equal("2.2", vermanger.jsonList["com.lab.acid"]);
         Assert.Equal(2, vermanger.jsonList.Count);
     }
 }

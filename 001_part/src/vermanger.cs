@@ -25,6 +25,7 @@ public class vermanger {
 					}
 				}
 			}
+			streamReader.Close();
 		}
 	}
 
