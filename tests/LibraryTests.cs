@@ -116,6 +116,25 @@ public class LibraryTests
     }
 
     [Fact]
+    public void DownloadStartsOverWhenTheRangeIsIgnoredAndAnIncompleteOneLetsTheQueueGoOn()
+    {
+        var dir = Folder();
+        var whole = new string('w', 3000);
+        File.WriteAllText(dir + "/whole.wish", new string('x', 1000));
+        using (new RawProxy("HTTP/1.1 200 OK\r\nContent-Length: 3000\r\nConnection: close\r\n\r\n" + whole,
+            "HTTP/1.1 200 OK\r\nConnection: close\r\n\r\npart",
+            "HTTP/1.1 200 OK\r\nContent-Length: 4\r\nConnection: close\r\n\r\nnext"))
+        {
+            DownLoad.downLoadStart("http://vr.platform.example/files/whole.bin", dir, true, "whole", "bin");
+            DownLoad.downLoadStart("http://vr.platform.example/files/part.bin", dir, true, "part", "bin");
+            DownLoad.downLoadStart("http://vr.platform.example/files/next.bin", dir, true, "next", "bin");
+            Wait(() => File.Exists(dir + "/next.bin"));
+        }
+        Assert.Equal(whole, File.ReadAllText(dir + "/whole.bin"));
+        Assert.True(File.Exists(dir + "/part.wish") && !File.Exists(dir + "/part.bin"));
+    }
+
+    [Fact]
     public void EncryptionIsTheTwiceShuffledDigest()
     {
         Assert.Equal("2FCE47440F2A3DC8CCE6896F9C0497E5", Encryption.encryption("123456"));
@@ -161,13 +180,14 @@ public class LibraryTests
     }
 
     [Fact]
-    public void CsvRowsAfterTheHeaderSplitArraysAndStopAtABlankLine()
+    public void CsvRowsAfterTheHeaderSplitArraysAndSkipBlankLines()
     {
-        var rows = CsvParse.csvParse("name,tags\r\n电路,a/b\r\n光,c\r\n\nlost,x\n");
-        Assert.Equal(2, rows.Count);
+        var rows = CsvParse.csvParse("name,tags\r\n电路,a/b\r\n光,c\r\n\nkept,x\n");
+        Assert.Equal(3, rows.Count);
         Assert.Equal("电路", rows[0][0]);
         Assert.Equal(new[] { "a", "b" }, rows[0][1]);
         Assert.Equal("c", rows[1][1]);
+        Assert.Equal("kept", rows[2][0]);
     }
 
     [Fact]

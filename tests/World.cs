@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Text;
+using System.Threading;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -65,5 +69,42 @@ public static class World
         usLoginController.instance.getsubject();
         Until(() => PlayerPrefs.HasKey("kejianlist"));
         Until(() => new[] { "acid", "cell", "circuit", "light" }.All(n => File.Exists(Application.persistentDataPath + "/resource/" + n + ".png")));
+    }
+}
+
+/// <summary>
+/// A proxy on 127.0.0.1 that answers each request in turn with one of the given raw HTTP answers, then
+/// closes the connection; web requests go through it until it is disposed.
+/// </summary>
+public sealed class RawProxy : IDisposable
+{
+    readonly TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
+    readonly IWebProxy saved = WebRequest.DefaultWebProxy;
+
+    public RawProxy(params string[] answers)
+    {
+        listener.Start();
+        new Thread(() =>
+        {
+            foreach (var answer in answers)
+                using (var client = listener.AcceptTcpClient())
+                {
+                    var stream = client.GetStream();
+                    var reader = new StreamReader(stream);
+                    int body = 0, read = 1;
+                    for (string line; !string.IsNullOrEmpty(line = reader.ReadLine());)
+                        if (line.StartsWith("Content-Length:")) body = int.Parse(line.Substring(15));
+                    for (var buffer = new char[body]; body > 0 && read > 0; body -= read) read = reader.Read(buffer, 0, body);
+                    var bytes = Encoding.UTF8.GetBytes(answer);
+                    stream.Write(bytes, 0, bytes.Length);
+                }
+        }) { IsBackground = true }.Start();
+        WebRequest.DefaultWebProxy = new WebProxy("http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port);
+    }
+
+    public void Dispose()
+    {
+        WebRequest.DefaultWebProxy = saved;
+        listener.Stop();
     }
 }

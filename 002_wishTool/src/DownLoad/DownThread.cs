@@ -90,6 +90,7 @@ namespace wishTool.DownLoad
                 //用于记录如果上一次下载没有下载完成 仍需继续下载文件的下载偏移量
                 lastFileDownLoadIndex = 0;
             }
+            System.IO.Stream netStream = null;
             //try块内记录异常
             try
             {
@@ -98,10 +99,16 @@ namespace wishTool.DownLoad
                 //设置数据传输范围(如果index大于0则代表上次下载中断), 用此方法初始化文件流写入的起始位置
                 if (index > 0)
                 {
-                    httpWebRequest.AddRange((int)index);
+                    httpWebRequest.AddRange(index);
+                }
+                //服务器忽略范围请求并返回完整文件时, 从头重新写入本地文件
+                if (index > 0 && ((HttpWebResponse)httpWebRequest.GetResponse()).StatusCode != HttpStatusCode.PartialContent)
+                {
+                    localFileStream.SetLength(0);
+                    lastFileDownLoadIndex = 0;
                 }
                 //获取请求返回的响应流对象, 用响应流读取数据
-                System.IO.Stream netStream = httpWebRequest.GetResponse().GetResponseStream();
+                netStream = httpWebRequest.GetResponse().GetResponseStream();
                 //声明比特数组
                 byte[] bytes = new byte[2048];
                 //定义单次写入的比特数
@@ -160,12 +167,26 @@ namespace wishTool.DownLoad
                     //从队列中取出下一个下载文件
                     DownLoadQueue.readDownLoadQueue();
                 }
+                else
+                {
+                    //文件大小不一致 关闭文件流和网络流 继续下载队列中的下一个文件
+                    localFileStream.Close();
+                    netStream.Close();
+                    DownLoadQueue.readDownLoadQueue();
+                }
 
             }
             catch (Exception e)
             {
 
                 exception = e.ToString();
+                //关闭文件流和网络流 继续下载队列中的下一个文件
+                localFileStream.Close();
+                if (netStream != null)
+                {
+                    netStream.Close();
+                }
+                DownLoadQueue.readDownLoadQueue();
                 throw;
             }
 

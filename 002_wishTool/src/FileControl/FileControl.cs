@@ -178,7 +178,7 @@ namespace wishTool.FileControl
                     }
                     else
                     {
-                        nameList.Add(fileInfos[i].Name.Substring(0, fileInfos[i].Name.LastIndexOf(".")));
+                        nameList.Add(System.IO.Path.GetFileNameWithoutExtension(fileInfos[i].Name));
                     }
                 }
                 else

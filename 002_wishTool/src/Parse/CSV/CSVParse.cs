@@ -17,7 +17,7 @@ namespace wishTool.Parse.CSV
             {
                 if (rows[i] == null || rows[i] == "")
                 {
-                    break;
+                    continue;
                 }
                 /**
                 * csv文件 每行的结尾都会有'\r'字符, 如果不去除会导致转义异常 
