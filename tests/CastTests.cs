@@ -81,6 +81,18 @@ public class CastTests
         }
         World.Until(() => picture.texture.width == 640);
         World.Until(() => Host.Log.Any(l => l.Contains("1:16384丢帧32768")));
+        var narrow = (byte[])frame.Clone();
+        narrow[sof + 6] = 480 >> 8;
+        narrow[sof + 7] = 480 & 0xFF;
+        using (var u = new UdpClient())
+        {
+            Chunk(u, frame, 12, 0);
+            Chunk(u, narrow, 4, 0);
+            Chunk(u, narrow, 4, 1);
+            Chunk(u, frame, 5, 0);
+            Chunk(u, frame, 5, 1);
+        }
+        World.Until(() => picture.texture.width == 480);
 
         usUDPServ.intial.iscast = true;
         World.Frames(1);
@@ -135,6 +147,7 @@ public class CastTests
         World.MainScreen();
         var adjust = World.Get<usPicAdjust>("mainUI");
         adjust.par.offsetMax = new Vector2(-10, -10);
+        Screen.orientation = ScreenOrientation.Portrait;
         adjust.Resize();
         Assert.Same(adjust.fullpar, adjust.par.parent);
         Assert.True(Screen.fullScreen);
@@ -143,5 +156,7 @@ public class CastTests
         adjust.Resize();
         Assert.Same(adjust.sourcepar, adjust.par.parent);
         Assert.False(Screen.fullScreen);
+        Assert.Equal(ScreenOrientation.Portrait, Screen.orientation);
+        Assert.Equal(-10, adjust.par.offsetMax.x);
     }
 }

@@ -26,6 +26,9 @@ public class CommandTests
             ols.closeCheck(true);
             Uc.openAler();
             Assert.Equal("确定重启头盔?", Uc.comalerinfo.text);
+            Uc.setCom("logout");
+            Uc.openAler();
+            Assert.Contains("退出登录吗?", Uc.comalerinfo.text);
             Uc.setCom("valume");
             Uc.openAler();
             Assert.True(Uc.audioAlert.activeSelf);

@@ -43,6 +43,18 @@ public class ConvertTests
                 client.GetStream().Write(big, 0, 4);
                 Assert.Equal(new byte[] { 1, 2, 3, 4 }, TypeConvert.ReceiveBytes(server));
                 Assert.Equal(300, TypeConvert.ReceiveInt(server));
+
+                client.GetStream().Write(new byte[] { 0, 5, (byte)'v', (byte)'r' }, 0, 4);
+                var rest = System.Threading.Tasks.Task.Delay(300).ContinueWith(_ => client.GetStream().Write(new byte[] { (byte)'-', (byte)'o', (byte)'k' }, 0, 3));
+                Assert.Equal("vr-ok", TypeConvert.ReceiveString(server));
+                rest.Wait();
+                client.GetStream().Write(new byte[] { 1, 0 }, 0, 2);
+                Assert.Null(TypeConvert.ReceiveBytes(server));
+                client.GetStream().Write(new byte[] { 9, 0, 1, 2 }, 0, 4);
+                client.Client.Shutdown(SocketShutdown.Send);
+                var cut = System.Threading.Tasks.Task.Run(() => TypeConvert.ReceiveBytes(server));
+                Assert.True(cut.Wait(5000));
+                Assert.Null(cut.Result);
             }
         }
         listener.Stop();

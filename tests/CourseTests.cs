@@ -102,6 +102,10 @@ public class CourseTests
         Assert.Equal("com.lab.circuit", usController.holdapp);
         Assert.True(World.Object("mainUI/tuijian/playbar/toubut/kebut").activeSelf);
         World.Until(() => t.image.texture?.width == 16);
+        t.load("missing.png");
+        World.Until(() => !t.image.gameObject.activeSelf);
+        t.load("circuit.png");
+        World.Until(() => t.image.gameObject.activeSelf);
 
         listed[2].GetComponent<Button>().onClick.Invoke();
         Assert.True(listed[2].transform.Find("pop").gameObject.activeSelf);

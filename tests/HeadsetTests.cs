@@ -45,9 +45,49 @@ public class HeadsetTests
 
         Report(3, "SN3", "60");
         World.Until(() => tile.linked);
+        Assert.False(tile.equipmentError.activeSelf);
         Report(3, "SN3", "60", open: "close");
         World.Until(() => !tile.linked);
         Assert.Equal(0, OnLineState.onLineState.onlineCount());
+        Report(3, "SN3", "60");
+        World.Until(() => tile.linked);
+        Report("", "SN3", "60", open: "close");
+        World.Until(() => !tile.linked);
+    }
+
+    [Fact]
+    public void ReportsAreHandledAgainAfterTheListIsDisabledAndEnabled()
+    {
+        World.MainScreen();
+        var ols = OnLineState.onLineState;
+        foreach (var message in new[] { "OnDisable", "OnEnable" })
+            typeof(OnLineState).GetMethod(message, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(ols, null);
+        Report(2, "SN2", "80");
+        World.Until(() => Tile(2).linked);
+    }
+
+    [Fact]
+    public void BroadcastBindsAgainWhenTheConsoleAddressComesBackAfterAFailure()
+    {
+        World.MainScreen();
+        var udp = SocketUDP.socketUDP;
+        var old = udp.serverip;
+        var spare = string.Join(".", old.Split('.').Take(3)) + ".9";
+        Host.Log.Clear();
+        udp.serverip = spare;
+        try
+        {
+            World.Until(() => Host.Log.Any(l => l.Contains("网络异常，广播关闭")), 15);
+            System.Diagnostics.Process.Start("ip", "addr add " + spare + "/32 dev lo").WaitForExit();
+            World.Until(() => Host.Log.Any(l => l.Contains("设置ip接收为" + spare)), 15);
+        }
+        finally
+        {
+            udp.serverip = old;
+            World.Until(() => Host.Log.Any(l => l.Contains("设置ip接收为" + old)), 15);
+            SocketMessage.loopsendMasterAction(0, 0, old, false);
+            System.Diagnostics.Process.Start("ip", "addr del " + spare + "/32 dev lo").WaitForExit();
+        }
     }
 
     [Fact]
@@ -94,8 +134,11 @@ public class HeadsetTests
         ols.setDevNumText();
         Assert.Equal("5", ols.equipInput.text);
         Assert.Equal(new[] { 1, 2, 3, 4, 5 }, World.Object("mainUI/devlist/content").GetComponentsInChildren<Equipment>().Select(e => e.id));
+        OnLineState.toupingId = 3;
         ols.setEquipCount(TextOf("20"));
+        OnLineState.toupingId = -1;
         Assert.Equal(20, OnLineState.olsi.Count);
+        Assert.Equal(new[] { 3 }, World.Object("mainUI/devlist/content").GetComponentsInChildren<Equipment>().Where(e => e.isruntouping).Select(e => e.id));
     }
 
     [Fact]
@@ -113,6 +156,13 @@ public class HeadsetTests
         Assert.Equal(new[] { "SN1", "SN2" }, ols.getCheck());
         ols.closeCheck(false);
         Assert.Empty(ols.getCheck());
+        Tile(2).setinfo();
+        World.Frames(1);
+        Tile(1).setinfo();
+        World.Frames(1);
+        Assert.Equal("设备01", Tile(1).devname.text);
+        Assert.Equal("SN1", usController.uscontroller.currentPN);
+        ols.showInfo = false;
 
         ols.devinfoui.SetActive(true);
         ols.isShowInfo = true;

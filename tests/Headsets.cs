@@ -16,7 +16,7 @@ public static class Headsets
         World.Object("mainUI/devlist/content").GetComponentsInChildren<Equipment>().First(e => e.id == id);
 
     /// <summary>A status report (message 1008, action 100) to the console's port 11000.</summary>
-    public static void Report(int id, string serial, string power, int wear = 0, string open = "open", string user = "")
+    public static void Report(object id, string serial, string power, int wear = 0, string open = "open", string user = "")
     {
         var json = "{\"open\":\"" + open + "\",\"sn\":\"" + serial + "\",\"productname\":\"com.lab.light\",\"username\":\"" + user
             + "\",\"power\":\"" + power + "\",\"part\":\"物理\",\"id\":\"" + id + "\",\"time\":\"10:00\",\"model\":\"Neo\",\"state\":\"1\",\"ip\":\""

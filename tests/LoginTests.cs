@@ -34,6 +34,15 @@ public class LoginTests
     }
 
     [Fact]
+    public void AnAnswerThatIsNotJsonShowsTheFailure()
+    {
+        using (new RawProxy("HTTP/1.1 200 OK\r\nContent-Length: 8\r\nConnection: close\r\n\r\nnot json"))
+            World.SignIn("teacher", "123456");
+        Assert.Equal("网络连接失败", Info);
+        Assert.True(World.Object("loginUI/alart").activeSelf);
+    }
+
+    [Fact]
     public void NoServerMeansOfflineAndOfflineWithoutDatesIsUnlicensed()
     {
         var proxy = WebRequest.DefaultWebProxy;

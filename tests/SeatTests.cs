@@ -38,6 +38,7 @@ public class SeatTests : IDisposable
         Assert.Equal("b", OnLineState.olsi[0].equipmentNum);
         Assert.True(OnLineState.olsi[0].onLineState);
         Assert.Equal("1", usCodeSaver.getId("b", ""));
+        Assert.Equal("3", usCodeSaver.getId("asks-2", "3"));
     }
 
     [Fact]

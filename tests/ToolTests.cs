@@ -40,7 +40,7 @@ public class ToolTests
             tools.CleanDirectory("apks");
             Assert.Empty(Directory.GetFileSystemEntries(dir + "/lib/apks"));
             Assert.Equal("more", File.ReadAllText(dir + "/lib/sub/more.txt"));
-            Assert.Equal(0, tools.CopyFolder(dir + "\\tool", dir + "\\lib"));
+            Assert.Equal(1, tools.CopyFolder(dir + "\\tool", dir + "\\lib"));
             Assert.Equal(1, tools.CopyFolder(dir + "\\tool", dir + "\\copy"));
             Assert.True(File.Exists(dir + "/copy/adb.txt"));
             Host.Errors.Clear();

@@ -40,6 +40,9 @@ public class UpdateTests
         up.dowloadList();
         Assert.Equal("V 1.0.0  已是最新版本", up.verText1.text);
         Assert.False(up.verText1.transform.parent.GetComponent<UnityEngine.UI.Button>().interactable);
+        Entry.ver = "1.0.1";
+        up.dowloadList();
+        Assert.Equal("V 1.0.0  有新版本", up.verText1.text);
 
         Entry.ver = "1.0.1.2";
         Entry.programname = "vrupdate/missing.apk";

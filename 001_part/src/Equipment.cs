@@ -95,10 +95,11 @@ public class Equipment : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
             //确定触发一次长按开始
             if (m_IsStartPress)
             {
-                // Reset both timers at the start of each press, so a new press always waits the
+                // Reset the timers at the start of each press, so a new press always waits the
                 // full intervalTime before the first repeat.
                 m_CountTime = intervalTime;
                 m_TriggerReduceCountTime = trrigerIntervalTime;
+                m_TriggerCountTime = 0;
                 m_IsStartPress = false;
 
                 if (onStartPress != null)
@@ -174,6 +175,7 @@ public class Equipment : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
                 {
                     linked = true;
                     equipmentLink.SetActive(true);
+                    equipmentError.SetActive(false);
                     if (id == OnLineState.toupingId)
                     {
                         touping.SetActive(true);
@@ -394,11 +396,18 @@ public class Equipment : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
         bar.transform.parent.parent.parent.gameObject.SetActive(false);
     }
     /// <summary>
-    /// Claims the shared info panel for this tile. Listeners are removed before one is added, so
-    /// calling this every frame never stacks click handlers.
+    /// Claims the shared info panel for this tile from the other tiles. Listeners are removed before
+    /// one is added, so calling this every frame never stacks click handlers.
     /// </summary>
     public void setinfo()
     {
+        if (!isShowInfo)
+        {
+            foreach (Equipment other in transform.parent.GetComponentsInChildren<Equipment>())
+            {
+                other.isShowInfo = false;
+            }
+        }
         isShowInfo = true;
         OnLineState.onLineState.isShowInfo = true;
         Atouping1.onClick.RemoveAllListeners();

@@ -98,8 +98,8 @@ public class Explorer : MonoBehaviour
                 // index keeps the item's position in data, counting the skipped packages, and
                 // deselect matches on it.
                 explorerInfo.index = i;
-                explorerInfo.describe = data[i].describe.Replace("<p>", "").Replace("</p>", "")
-                    .Replace("&quot;", "“").Replace("&quot;", "”").Replace("&ldquo;", "“").Replace("&rdquo;", "”");
+                explorerInfo.describe = System.Text.RegularExpressions.Regex.Replace(data[i].describe.Replace("<p>", "").Replace("</p>", ""), "&quot;(.*?)&quot;", "“$1”")
+                    .Replace("&quot;", "“").Replace("&ldquo;", "“").Replace("&rdquo;", "”");
                 explorerInfo.titleType = data[i].type;
                 localFile.Add(explorerInfo);
             }
@@ -157,9 +157,12 @@ public class Explorer : MonoBehaviour
                 }
             }
         }
-        // Turns on the first toggle in the title bar. Each toggle's handler then shows only the
+        // Turns on the first new toggle in the title bar. Each toggle's handler then shows only the
         // items of its category.
-        titleobj.transform.parent.GetComponentInChildren<Toggle>().isOn = true;
+        if (toggles.Count > 0)
+        {
+            toggles[0].isOn = true;
+        }
         // Each title is 200 wide with a 38.6 gap. For example, 5 titles need 200*5+4*38.6 =
         // 1154.4. If that fits, the bar fills its parent's width; if not, it widens so it can
         // scroll.
@@ -275,7 +278,10 @@ public class Explorer : MonoBehaviour
                 }
             }
         }
-        titleobj.transform.parent.GetComponentInChildren<Toggle>().isOn = true;
+        if (toggles.Count > 0)
+        {
+            toggles[0].isOn = true;
+        }
         if (200 * count + (count - 1) * 38.6f <= titleobj.transform.parent.parent.GetComponent<RectTransform>().rect.size.x)
         {
             titleobj.transform.parent.GetComponent<RectTransform>().sizeDelta = new Vector2(titleobj.transform.parent.parent.GetComponent<RectTransform>().rect.size.x, 143);

@@ -24,12 +24,14 @@ public class HeartBeatTimer {
     }
     private void displayTimeEvent(object source, System.Timers.ElapsedEventArgs e) {
         List<OnLineStateInfo> li = OnLineState.olsi;
-        foreach (OnLineStateInfo item in li) {
-            if (item.outtime < 15) {
-                item.outtime++;
-            }
-            else {
-                item.onLineState = false;
+        lock (li) {
+            foreach (OnLineStateInfo item in li) {
+                if (item.outtime < 15) {
+                    item.outtime++;
+                }
+                else {
+                    item.onLineState = false;
+                }
             }
         }
     }

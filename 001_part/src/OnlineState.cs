@@ -61,10 +61,14 @@ public class OnLineState : MonoBehaviour
         EquipCount = len;
         PlayerPrefs.SetInt("EquipCount", len);
 
-        olsi.Clear();
+        lock (olsi)
+        {
+            olsi.Clear();
+        }
 
         createEquips(len);//创建设备
         setDevNumText();
+        registerEventHandler();
     }
 
     public void setDevNumText()
@@ -146,8 +150,8 @@ public class OnLineState : MonoBehaviour
             equip.equipmentNum = "";
 
             equip.equipmentIDText.text = (i + 1) + "";
-            // The template's flag is never reset, so once set it carries over to every later
-            // clone.
+            // The template's flag is reset for each clone, so only the cast headset's clone is marked.
+            equip.isruntouping = false;
             if (toupingId != -1)
             {
                 if (equip.id == toupingId)//投屏头盔
@@ -162,27 +166,30 @@ public class OnLineState : MonoBehaviour
 
         }
 
-        var s1 = olsi.Count;
-        // Slot list grows or shrinks to len while keeping existing entries, so slot data survives
-        // a change in count.
-        if (s1 < len)
+        lock (olsi)
         {
-            for (int i = 1; i <= len; i++)
+            var s1 = olsi.Count;
+            // Slot list grows or shrinks to len while keeping existing entries, so slot data survives
+            // a change in count.
+            if (s1 < len)
             {
-                if (i > s1)
+                for (int i = 1; i <= len; i++)
                 {
-                    OnLineStateInfo info = new OnLineStateInfo();
-                    info.onLineState = false;
-                    info.over = false;
-                    info.equipmentID = (i).ToString();
-                    olsi.Add(info);
+                    if (i > s1)
+                    {
+                        OnLineStateInfo info = new OnLineStateInfo();
+                        info.onLineState = false;
+                        info.over = false;
+                        info.equipmentID = (i).ToString();
+                        olsi.Add(info);
 
+                    }
                 }
             }
-        }
-        else
-        {
-            olsi.RemoveRange(len, s1 - len);
+            else
+            {
+                olsi.RemoveRange(len, s1 - len);
+            }
         }
 
 
@@ -345,44 +352,54 @@ public class OnLineState : MonoBehaviour
                 }
             }
 
-            // Ids outside 1..slot count are dropped, including 0 from an unknown serial with an
-            // empty id.
-            if (id < 1 || id > olsi.Count)
+            lock (olsi)
             {
-                return;
-            }
+                // Ids outside 1..slot count are dropped, including 0 from an unknown serial with an
+                // empty id.
+                if (id < 1 || id > olsi.Count)
+                {
+                    return;
+                }
 
-            olsi[id - 1].onLineState = true;
-            olsi[id - 1].equipmentNum = num;
-            olsi[id - 1].equipmentPower = power;
-            if (!string.IsNullOrEmpty(app))
-                olsi[id - 1].equipmentApp = app;
-            olsi[id - 1].equipmentUsername = usernamex;
-            // A wear value of 3 leaves the stored wear state unchanged.
-            if (wear != 3)
-            {
-                olsi[id - 1].equipmentWear = wear;
-            }
-            // Resets the timeout counter on every report.
-            olsi[id - 1].outtime = 0;
-            olsi[id - 1].equipmentState = stateDev;
-            olsi[id - 1].equipmentTime = time;
-            olsi[id - 1].equipmentModel = model;
-            olsi[id - 1].equipmentPart = part;
-            if (ip != "")
-            {
-                olsi[id - 1].equipmentIP = ip;
+                olsi[id - 1].onLineState = true;
+                olsi[id - 1].equipmentNum = num;
+                olsi[id - 1].equipmentPower = power;
+                if (!string.IsNullOrEmpty(app))
+                    olsi[id - 1].equipmentApp = app;
+                olsi[id - 1].equipmentUsername = usernamex;
+                // A wear value of 3 leaves the stored wear state unchanged.
+                if (wear != 3)
+                {
+                    olsi[id - 1].equipmentWear = wear;
+                }
+                // Resets the timeout counter on every report.
+                olsi[id - 1].outtime = 0;
+                olsi[id - 1].equipmentState = stateDev;
+                olsi[id - 1].equipmentTime = time;
+                olsi[id - 1].equipmentModel = model;
+                olsi[id - 1].equipmentPart = part;
+                if (ip != "")
+                {
+                    olsi[id - 1].equipmentIP = ip;
+                }
             }
 
         }
 
         if (open == "close")
         {
-            // An empty or "未分配" id makes int.Parse throw on a close message.
-            int closeId = int.Parse(idd);
-            if (closeId >= 1 && closeId <= olsi.Count)
+            // An empty or "未分配" id takes the seat known for the serial, if there is one.
+            int closeId;
+            if (!int.TryParse(idd, out closeId) && findId.ContainsKey(num))
             {
-                olsi[closeId - 1].onLineState = false;
+                closeId = int.Parse(findId[num]);
+            }
+            lock (olsi)
+            {
+                if (closeId >= 1 && closeId <= olsi.Count)
+                {
+                    olsi[closeId - 1].onLineState = false;
+                }
             }
 
             return;
@@ -398,9 +415,9 @@ public class OnLineState : MonoBehaviour
     public void setEquipCount(Text a)
     {
 
-        // Accepts 0 to 99. Non-numeric text throws.
-        int p = int.Parse(a.text);
-        if (p <= 99 && p >= 0)
+        // Accepts 0 to 99. Non-numeric text is ignored.
+        int p;
+        if (int.TryParse(a.text, out p) && p <= 99 && p >= 0)
         {
             createEquips(p);
             PlayerPrefs.SetInt("EquipCount", p);

@@ -145,6 +145,7 @@ public class PlayListItem : MonoBehaviour
         {
             call(null);
         }
+        www.Dispose();
     }
 
     public delegate void callback(object a);

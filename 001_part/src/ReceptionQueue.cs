@@ -6,10 +6,10 @@ using UnityEngine;
 public class ReceptionQueue
 {
     /// <summary>
-    /// A non-generic Queue with no locking, written by producers and drained by the ExecuteNetwork
+    /// A synchronized non-generic Queue, written by producers and drained by the ExecuteNetwork
     /// thread.
     /// </summary>
-    public static Queue queue = new Queue();
+    public static Queue queue = Queue.Synchronized(new Queue());
 
     public static void AddQueue(QueueInfo queueInfo)
     {

@@ -434,6 +434,8 @@ public class UnitySocket
 
 
                     }
+                    // The next pass binds the sockets again, even when the console IP is unchanged.
+                    loaclIP = null;
                 }
             });
             thread.Start();

@@ -149,8 +149,13 @@ public class TypeConvert {
     public static string ReceiveString(Socket mSocket) {
         int len = ReceiveShort(mSocket);
         byte[] data = new byte[len];
-        mSocket.Receive(data, len, SocketFlags.None);
-        return Encoding.UTF8.GetString(data);
+        var readBytes = 1;
+        var totalBytes = 0;
+        while (readBytes > 0 && totalBytes < len) {
+            readBytes = mSocket.Receive(data, totalBytes, len - totalBytes, SocketFlags.None);
+            totalBytes += readBytes;
+        }
+        return totalBytes < len ? null : Encoding.UTF8.GetString(data);
     }
     public static ushort ReceiveUShort(Socket mSocket) {
         try {
@@ -167,7 +172,7 @@ public class TypeConvert {
         // Read the length of the Package that was sent
         try {
             var length = ReceiveUShort(mSocket);
-            if (length == 0) {
+            if (length < 2) {
                 return null;
             }
             var buffer = new byte[length - 2];
@@ -177,8 +182,8 @@ public class TypeConvert {
                 readBytes = mSocket.Receive(buffer, totalBytes, length - 2 - totalBytes, SocketFlags.None);
                 totalBytes += readBytes;
             }
-            while (totalBytes < length - 2);
-            return buffer;
+            while (readBytes > 0 && totalBytes < length - 2);
+            return totalBytes < length - 2 ? null : buffer;
         }
         catch (Exception e) {
             throw e;

@@ -54,6 +54,10 @@ public class runbat : MonoBehaviour {
             {
                 result = p.ExitCode == 0;
             }
+            if (p != null)
+            {
+                p.Dispose();
+            }
         }
         return result;
     }
@@ -72,9 +76,9 @@ public class runbat : MonoBehaviour {
             string[] directoryPaths = System.IO.Directory.GetDirectories(fullPath);
             foreach (string filePath in System.IO.Directory.GetFiles(fullPath))
             {
-                // Each file is retried until it no longer exists. Any other error ends cleanup
+                // A file that can't be deleted is logged and left. Any other error ends cleanup
                 // silently.
-                while (File.Exists(filePath))
+                if (File.Exists(filePath))
                 {
                     try
                     {
@@ -117,9 +121,8 @@ public class runbat : MonoBehaviour {
                 string file = files[i];
                 string name = Path.GetFileName(file);
                 string dest = Path.Combine(destFolder, name);
-                // Copy does not overwrite, so an existing file stops the whole copy and returns 0.
-                // Files already copied stay.
-                File.Copy(file, dest);
+                // An existing file is overwritten.
+                File.Copy(file, dest, true);
             }
             string[] folders = Directory.GetDirectories(sourceFolder);
             for (int i = 0; i < folders.Length; i++)

@@ -328,11 +328,11 @@ public class tuijian : MonoBehaviour
 			{
 				// Only successful loads reach here with a non-null object.
 				image.texture = (obj as WWW).texture;
+				image.gameObject.SetActive(value: true);
 			}
 			else
 			{
-				// The image is hidden on failure and is not shown again by a later successful
-				// load.
+				// The image is hidden on failure and shown again by a later successful load.
 				image.gameObject.SetActive(value: false);
 			}
 		}));
@@ -350,5 +350,6 @@ public class tuijian : MonoBehaviour
 		{
 			call(null);
 		}
+		www.Dispose();
 	}
 }

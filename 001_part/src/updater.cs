@@ -116,6 +116,7 @@ public class updater : MonoBehaviour {
             string objectName = infosname[1];
             string bucketName = infosname[0];
             isdown = false;
+            iserror = "";
             clent = new usOssClient();
 
             string extension = System.IO.Path.GetExtension(path + objectName);
@@ -140,6 +141,7 @@ public class updater : MonoBehaviour {
         catch (Exception e)
         {
             Debug.Log(e.ToString());
+            iserror = "下载失败，请重试";
         }
     }
     public void InstallAPK(string path)
@@ -216,7 +218,7 @@ public class updater : MonoBehaviour {
         string a = vs[0] + "."+vs[1];
         for (int i = 0; i < vs.Length; i++)
         {
-            if (i>2)
+            if (i>1)
             {
                 a += vs[i];
             }

@@ -53,8 +53,7 @@ public class usCodeSaver
 					}
 				}
 			}
-			// The old seat is returned even when a move to a new seat was just made.
-			return text;
+			return findId[code];
 		}
 		if (id == "未分配" || !tryGetSeat(id, out seat))
 		{

@@ -619,6 +619,7 @@ public class usController : MonoBehaviour
                 }
                     comalerinfo.transform.parent.parent.gameObject.SetActive(true);
                 break;
+            case "logout":
             case "Alogout":
                 if (!usController.isfree && usController.holdapp != "com.picovrtob.vrlauncher")
                 {

@@ -226,6 +226,7 @@ public class usLoginController : MonoBehaviour {
             call(null);
 
         }
+        www.Dispose();
     }
     public RawImage setupusericon;
     IEnumerator Login()
@@ -243,7 +244,7 @@ public class usLoginController : MonoBehaviour {
                 isonline = true;
                 
                 resultUtiBean2 r2 = resultUtiBean2.CreateResultUtiBean(request.downloadHandler.text);
-                if (r2.success)
+                if (r2 != null && r2.success)
                 {
                     
                     webRequestTest.XAUTHTOKEM = r2.data.token;
@@ -268,9 +269,10 @@ public class usLoginController : MonoBehaviour {
                 }
                 else
                 {
-                    Debug.Log(r2.msg);
+                    string msg = r2 != null ? r2.msg : "网络连接失败";
+                    Debug.Log(msg);
                     alart.SetActive(true);
-                    infotext.text = r2.msg;
+                    infotext.text = msg;
                     yield break;
                 }
             }
@@ -382,6 +384,7 @@ public class usLoginController : MonoBehaviour {
         {
             Debug.Log(m_webRequest.isNetworkError);
         }
+        m_webRequest.Dispose();
     }
     bool Pings()
     {

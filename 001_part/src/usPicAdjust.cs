@@ -19,6 +19,9 @@ public class usPicAdjust : MonoBehaviour {
         
         isMirrorFullScreen = !isMirrorFullScreen;
         if (isMirrorFullScreen) {
+            screenOrientation = Screen.orientation;
+            offsetMax = par.offsetMax;
+            offsetMin = par.offsetMin;
             Screen.orientation = ScreenOrientation.LandscapeLeft;
             par.SetParent(fullpar);
             par.offsetMax = new Vector2(0, 0);

@@ -149,7 +149,7 @@ public class usUDPServ : MonoBehaviour {
         if (picboanum[writePos][1] != 0 && picboanum[writePos][0] == picboanum[writePos][1]) {
             this.writePos = writePos;
         }
-        if (rp * 15 + writePos - rw * 15 + this.writePos > 14) {
+        if (rp * 15 + writePos - (rw * 15 + this.writePos) > 14) {
             this.writePos = writePos;
         }
     }

@@ -22,7 +22,7 @@ namespace UnityEngine
     }
 
     /// <summary>Loads file:// and http:// addresses in the background.</summary>
-    public class WWW
+    public class WWW : IDisposable
     {
         volatile bool done;
         byte[] bytes;
@@ -50,6 +50,7 @@ namespace UnityEngine
                 return t;
             }
         }
+        public void Dispose() => bytes = null;
     }
 }
 
