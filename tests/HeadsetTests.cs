@@ -88,6 +88,13 @@ public class HeadsetTests
             SocketMessage.loopsendMasterAction(0, 0, old, false);
             System.Diagnostics.Process.Start("ip", "addr del " + spare + "/32 dev lo").WaitForExit();
         }
+
+        // Each address change binds the status receiver again, and the old one's thread ends by itself.
+        var socket = (UnitySocket)typeof(SocketMessage).GetField("unitySocket", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null);
+        for (int i = 0; i < 300; i++) socket.Receive();
+        AllOffline();
+        Report(2, "SN2", "80");
+        World.Until(() => Tile(2).linked);
     }
 
     [Fact]

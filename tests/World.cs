@@ -66,9 +66,12 @@ public static class World
         MainScreen();
         SignIn("teacher", "123456");
         PlayerPrefs.DeleteKey("kejianlist");
+        // Pictures kept by an earlier fetch would end the wait below while this fetch still rewrites them.
+        var pictures = new[] { "acid", "cell", "circuit", "light" }.Select(n => Application.persistentDataPath + "/resource/" + n + ".png").ToArray();
+        foreach (var picture in pictures.Where(File.Exists)) File.Delete(picture);
         usLoginController.instance.getsubject();
         Until(() => PlayerPrefs.HasKey("kejianlist"));
-        Until(() => new[] { "acid", "cell", "circuit", "light" }.All(n => File.Exists(Application.persistentDataPath + "/resource/" + n + ".png")));
+        Until(() => pictures.All(File.Exists));
     }
 }
 

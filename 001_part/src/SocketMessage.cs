@@ -235,8 +235,8 @@ public class SocketMessage
 }
 
 /// <summary>
-/// Receive loop for headset status datagrams. It runs until usController.exited is set and then
-/// closes the socket it was handed.
+/// Receive loop for headset status datagrams. It runs until usController.exited is set, then
+/// closes the socket it was handed, or until that socket is closed.
 /// </summary>
 public class SocketThread
 {
@@ -285,7 +285,11 @@ public class SocketThread
             }
             catch (Exception e)
             {
-
+                // UnitySocket.Receive closed this socket to bind a new one: the loop ends here.
+                if (mSocket.Client == null || e is ObjectDisposedException)
+                {
+                    break;
+                }
                 Debug.LogError(e);
             }
 
@@ -327,17 +331,13 @@ public class UnitySocket
 
     /// <summary>
     /// Tears down any previous receiver before rebinding port 11000. Binding while the old client
-    /// is still open would fail with the port in use.
+    /// is still open would fail with the port in use. Its thread ends once the client is closed.
     /// </summary>
     public void Receive()
     {
         if (ReceiveClient != null)
         {
             ReceiveClient.Close();
-        }
-        if (t != null)
-        {
-            t.Abort();
         }
        
         try
