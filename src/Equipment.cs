@@ -299,7 +299,7 @@ public class Equipment : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
                         {
                             SocketMessage.loopsendMasterAction(200, 1, SocketUDP.socketUDP.toupingequipmentNum, true);
                             OnLineState.toupingId = -1;
-                            usUDPServ.intial.iscast = false;
+                            usUDPServ.instance.iscast = false;
                         }
 
                         if (!String.IsNullOrEmpty(ip) && (UnitySocket.remoteIpList.Contains(ip)))
@@ -370,7 +370,7 @@ public class Equipment : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
                 string indexs = "#";
                 SocketMessage.loopsendMasterAction(200, 1, SocketUDP.socketUDP.toupingequipmentNum + indexs, true);
                 OnLineState.toupingId = -1;
-                usUDPServ.intial.iscast = false;
+                usUDPServ.instance.iscast = false;
                 bar.transform.Find("分辨率按钮").gameObject.SetActive(false);
                 bar.transform.Find("关闭投屏按钮").gameObject.SetActive(false);
                 bar.transform.Find("全屏按钮").gameObject.SetActive(false);
@@ -381,7 +381,7 @@ public class Equipment : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
                 string indexs = "#";
                 SocketMessage.loopsendMasterAction(200, 0, equipmentNum + indexs + SocketUDP.socketUDP.fenbianlv + indexs + SocketUDP.socketUDP.isMulCast, true);
                 SocketUDP.socketUDP.toupingequipmentNum = equipmentNum;
-                usUDPServ.intial.iscast = true;
+                usUDPServ.instance.iscast = true;
                 bar.transform.parent.parent.gameObject.SetActive(true);
                 bar.transform.Find("分辨率按钮").gameObject.SetActive(true);
                 bar.transform.Find("关闭投屏按钮").gameObject.SetActive(true);

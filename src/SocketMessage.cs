@@ -318,7 +318,7 @@ public class UnitySocket
     /// <summary>
     /// 本机ip
     /// </summary>
-    private string loaclIP;
+    private string localIP;
 
     /// <summary>
     /// 发送的socket
@@ -387,9 +387,9 @@ public class UnitySocket
                         while (!usController.exited)
                         {
                             // 中控IP有变化时重新广播IP地址
-                            if (SocketUDP.socketUDP.serverip != loaclIP)
+                            if (SocketUDP.socketUDP.serverip != localIP)
                             {
-                                loaclIP = SocketUDP.socketUDP.serverip;
+                                localIP = SocketUDP.socketUDP.serverip;
                               
                                 Receive();
 
@@ -401,18 +401,18 @@ public class UnitySocket
 
                                 }
 
-                                Sendclient = new UdpClient(new IPEndPoint(IPAddress.Parse(loaclIP), 0));
+                                Sendclient = new UdpClient(new IPEndPoint(IPAddress.Parse(localIP), 0));
                                 Sendclient.MulticastLoopback =false;
-                                usUDPServ.intial.ReceiveMessage();
+                                usUDPServ.instance.ReceiveMessage();
 
-                          Debug.Log("设置ip接收为" + loaclIP);
+                          Debug.Log("设置ip接收为" + localIP);
                             }
                             // Each cycle lasts about 4 s plus 10 ms per known remote. It sends the
                             // address by multicast, then the full command table to every listed
                             // headset.
-                            doMasterAction(0, 0, loaclIP);  //广播地址  
+                            doMasterAction(0, 0, localIP);  //广播地址  
                             Thread.Sleep(1000);
-                    	    doMasterAction1(1000, 0, SocketMessage.command);
+                    	    doMasterActionToRemotes(1000, 0, SocketMessage.command);
                             Thread.Sleep(3000);
                         }
 
@@ -435,7 +435,7 @@ public class UnitySocket
 
                     }
                     // The next pass binds the sockets again, even when the console IP is unchanged.
-                    loaclIP = null;
+                    localIP = null;
                 }
             });
             thread.Start();
@@ -531,7 +531,7 @@ public class UnitySocket
         }
     }
 
-    public void doMasterAction1(int actionId, int actionParam, string actionString)
+    public void doMasterActionToRemotes(int actionId, int actionParam, string actionString)
     {
         if (Sendclient != null)
         {

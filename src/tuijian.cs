@@ -300,11 +300,11 @@ public class tuijian : MonoBehaviour
 		}
 		if (list.Count == 0)
 		{
-			foreach (json datum2 in jsonList.data)
+			foreach (json datum in jsonList.data)
 			{
-				if (!(datum2.type == "其他") && !list.Contains(datum2))
+				if (!(datum.type == "其他") && !list.Contains(datum))
 				{
-					list.Add(datum2);
+					list.Add(datum);
 				}
 			}
 		}

@@ -68,17 +68,17 @@ public class usCodeSaver
 			}
 			return "0";
 		}
-		string equipmentNum2 = OnLineState.olsi[seat - 1].equipmentNum;
-		if (!string.IsNullOrEmpty(equipmentNum2))
+		string occupantNum = OnLineState.olsi[seat - 1].equipmentNum;
+		if (!string.IsNullOrEmpty(occupantNum))
 		{
 			for (int k = 0; k < OnLineState.olsi.Count; k++)
 			{
 				if (string.IsNullOrEmpty(OnLineState.olsi[k].equipmentNum))
 				{
-					OnLineState.olsi[k].equipmentNum = equipmentNum2;
+					OnLineState.olsi[k].equipmentNum = occupantNum;
 					OnLineState.olsi[k].onLineState = true;
-					findId[equipmentNum2] = (k + 1).ToString();
-					SocketMessage.loopsendMasterAction(45, k + 1, equipmentNum2, tihuan: true);
+					findId[occupantNum] = (k + 1).ToString();
+					SocketMessage.loopsendMasterAction(45, k + 1, occupantNum, tihuan: true);
 					break;
 				}
 			}

@@ -711,7 +711,7 @@ public class usController : MonoBehaviour
         {
             SocketMessage.loopsendMasterAction(200, 1, SocketUDP.socketUDP.toupingequipmentNum, true);
             OnLineState.toupingId = -1;
-            usUDPServ.intial.iscast = false;
+            usUDPServ.instance.iscast = false;
             if (bar != null)
             {
                 // These child names must match the bar's hierarchy exactly, or Find returns null.

@@ -8,9 +8,9 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public class usUDPServ : MonoBehaviour {
-    public static usUDPServ intial;
+    public static usUDPServ instance;
     public RawImage clientRawImage;
-    private Texture2D m_recevieTex;
+    private Texture2D m_receiveTex;
     public int writePos = 0;
     public int readPos = 0;
     byte[][] picRawQue = new byte[15][];
@@ -24,14 +24,14 @@ public class usUDPServ : MonoBehaviour {
     public GameObject screen;
     private bool isend = false;
     void Awake() {
-        intial = this;
+        instance = this;
     }
     // Use this for initialization
     void Start() {
         Application.targetFrameRate = 60;
         Time.fixedDeltaTime = 0.033f;
-        m_recevieTex = new Texture2D(1, 1, TextureFormat.ARGB32, false);
-        clientRawImage.texture = m_recevieTex;
+        m_receiveTex = new Texture2D(1, 1, TextureFormat.ARGB32, false);
+        clientRawImage.texture = m_receiveTex;
         for (int i = 0; i < 15; i++) {
             picRawQue[i] = new byte[2000000];
             picboanum[i] = new int[2];
@@ -164,7 +164,7 @@ public class usUDPServ : MonoBehaviour {
         if (readPos != writePos) {
             if (picboanum[readPos][1] != 0 && picboanum[readPos][0] == picboanum[readPos][1]) {
                 if (picRawQue[readPos][0] == 0xff && picRawQue[readPos][1] == 0xd8) {
-                    m_recevieTex.LoadImage(picRawQue[readPos]);
+                    m_receiveTex.LoadImage(picRawQue[readPos]);
                 }
             }
             else {

@@ -27,7 +27,7 @@ public class CastTests
         Assert.Equal(5, OnLineState.toupingId);
         Assert.Contains("|200-0-SN5#" + udp.fenbianlv + "#" + udp.isMulCast + "|", Table);
         Assert.Equal("SN5", udp.toupingequipmentNum);
-        Assert.True(usUDPServ.intial.iscast);
+        Assert.True(usUDPServ.instance.iscast);
         Assert.True(bar.Find("全屏按钮").gameObject.activeSelf && bar.parent.parent.gameObject.activeSelf);
         bar.parent.parent.parent.gameObject.SetActive(true);
         Host.Frame(5.1f);
@@ -37,7 +37,7 @@ public class CastTests
         tile.getSceneImage();
         Assert.Contains("|200-1-SN5#|", Table);
         Assert.Equal(-1, OnLineState.toupingId);
-        Assert.False(bar.Find("分辨率按钮").gameObject.activeSelf || usUDPServ.intial.iscast);
+        Assert.False(bar.Find("分辨率按钮").gameObject.activeSelf || usUDPServ.instance.iscast);
 
         tile.getSceneImage();
         usController.uscontroller.getSceneImage(tile.bar);
@@ -94,7 +94,7 @@ public class CastTests
         }
         World.Until(() => picture.texture.width == 480);
 
-        usUDPServ.intial.iscast = true;
+        usUDPServ.instance.iscast = true;
         World.Frames(1);
         Assert.True(World.Object("mainUI/toupingscreen").activeSelf);
         using (var headset = new StandInHeadset("8:PA0008"))
