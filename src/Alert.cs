@@ -2,9 +2,8 @@ using UnityEngine;
 using UnityEngine.UI;
 
 /// <summary>
-/// Empty MonoBehaviour component; it holds no fields and the public constructor does no work.
+/// Empty MonoBehaviour component; it holds no fields.
 /// </summary>
 public class Alert : MonoBehaviour
 {
-    public Alert() { }
 }

@@ -91,7 +91,7 @@ public class Explorer : MonoBehaviour
                 ExplorerInfo explorerInfo = new ExplorerInfo();
                 explorerInfo.name = data[i].name;
                 explorerInfo.filePath = data[i].packageName;
-                explorerInfo.icon = Path.GetFileName(data[i].pic).Replace("*", "_"); ;
+                explorerInfo.icon = Path.GetFileName(data[i].pic).Replace("*", "_");
                 // int.Parse throws when devType is not an integer, and that stops the rest of the
                 // list from being built.
                 explorerInfo.fileType = int.Parse(data[i].devType);

@@ -268,7 +268,7 @@ public class SocketThread
                     continue;
                 }
 
-                ReceivePort = new IPEndPoint(IPAddress.Any, 0); ;
+                ReceivePort = new IPEndPoint(IPAddress.Any, 0);
                 byte[] data = TypeConvert.ReceiveBytes(mSocket.Receive(ref ReceivePort));
                 if (data == null)
                 {
@@ -479,11 +479,9 @@ public class UnitySocket
         List<string> ls = new List<string>();
         foreach (NetworkInterface adapter in NetworkInterface.GetAllNetworkInterfaces())
         {
-            NetworkInterfaceType type1 = NetworkInterfaceType.Wireless80211;
-            NetworkInterfaceType type2 = NetworkInterfaceType.Ethernet;
             if (adapter.GetIPProperties().GatewayAddresses.Count > 0)
             {
-                if (adapter.NetworkInterfaceType == type1 || adapter.NetworkInterfaceType == type2)
+                if (adapter.NetworkInterfaceType == NetworkInterfaceType.Wireless80211 || adapter.NetworkInterfaceType == NetworkInterfaceType.Ethernet)
                 {
                     if (adapter.OperationalStatus == OperationalStatus.Up && adapter.NetworkInterfaceType != NetworkInterfaceType.Loopback)
                     {

@@ -16,14 +16,12 @@ public class toggleext : MonoBehaviour {
             two.SetActive(true);
             lable.text = "继续课程";
             SocketMessage.loopsendMasterAction(31, 1, "", true);
-            b = true;
         }
         else {
             one.SetActive(true);
             two.SetActive(false);
             lable.text = "暂停课程";
             SocketMessage.loopsendMasterAction(31, 0, "", true);
-            b = true;
         }
     }
 }
